@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using NormeLor.Frame.Core.AutoMapper;
 using NormeLor.Frame.Core.Common.Model;
-using NormeLor.Frame.Core.Db.UnitOfWorks;
 using NormeLor.Frame.Core.Services;
 using NormeLor.Service.Plugin.Caches;
 using NormeLor.Service.Plugin.Jwt.DTO;

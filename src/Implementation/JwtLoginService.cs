@@ -5,8 +5,6 @@ using NormeLor.Frame.Core.AutoMapper;
 using NormeLor.Frame.Core.Common.Extensions;
 using NormeLor.Frame.Core.Common.Helper;
 using NormeLor.Frame.Core.Common.Model;
-using NormeLor.Frame.Core.Db.QueryCriteria;
-using NormeLor.Frame.Core.Db.UnitOfWorks;
 using NormeLor.Frame.Core.Services;
 using NormeLor.Service.Plugin.Caches;
 using NormeLor.Service.Plugin.Jwt.DTO;

@@ -70,6 +70,15 @@ namespace NormeLor.Service.Plugin.Jwt.Tests
         }
 
         [Fact]
+        public async Task CreateToken_ValidatesWithItsPayload()
+        {
+            var identity = await jwt.ValidateAsync(jwt.CreateToken(new Dictionary<string, object> { { "userid", "41" }, { "username", name } }), null);
+            Assert.True(identity.Success);
+            Assert.Equal(41, identity.UserId);
+            Assert.Equal(name, identity.UserName);
+        }
+
+        [Fact]
         public async Task CreateTokenByHandler_ValidatesAndCarriesItsClaims()
         {
             var token = jwt.CreateTokenByHandler(new Dictionary<string, object> { { "userid", "42" }, { "username", name } });

@@ -54,7 +54,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
             var encodedPayload = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(StringHelper.Serialize(payLoad));
             var hs256 = new HMACSHA256(Encoding.ASCII.GetBytes(Config.SecurityKey));
             var signature = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(hs256.ComputeHash(Encoding.UTF8.GetBytes(encodedHeader + '.' + encodedPayload)));
-            return "";
+            return $"{encodedHeader}.{encodedPayload}.{signature}";
         }
         /// <summary>
         /// 使用JwtSecurityTokenHandler生成token

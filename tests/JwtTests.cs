@@ -123,6 +123,14 @@ namespace NormeLor.Service.Plugin.Jwt.Tests
         }
 
         [Fact]
+        public async Task RefreshLoginJwtAsync_ReturnsValidJwt_RefusesEarlierJwt()
+        {
+            var token = await login.CreatLoginJwtAsync(User(8));
+            Assert.True((await login.LoginValidateAsync(await login.RefreshLoginJwtAsync(User(8)))).Success);
+            Assert.Equal("50201", (await login.LoginValidateAsync(token)).Code);
+        }
+
+        [Fact]
         public async Task ResettingLoginJwtAsync_RefusesEarlierJwt()
         {
             var token = await login.CreatLoginJwtAsync(User(9));

@@ -60,11 +60,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
         }
         public async Task<string> RefreshLoginJwtAsync(JwtIdentity jwtIdentity)
         {
-            var result = string.Empty;
-            var tokenResult = CreatToken(jwtIdentity);
-            jwtIdentity.Token = tokenResult.Code;
-            await CacheTokenAsync(jwtIdentity);
-            return result;
+            return await CreatLoginJwtAsync(jwtIdentity);
         }
         public async Task<ResultBaseModel> ResettingLoginJwtAsync(JwtIdentity jwtIdentity)
         {

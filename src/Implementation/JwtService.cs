@@ -52,7 +52,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
             payLoad["exp"] = ToUnixEpochDate(now.AddMinutes(Config.ExpiresMinute));
             var encodedHeader = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(StringHelper.Serialize(header));
             var encodedPayload = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(StringHelper.Serialize(payLoad));
-            var hs256 = new HMACSHA256(Encoding.ASCII.GetBytes(Config.SecurityKey));
+            using var hs256 = new HMACSHA256(Encoding.ASCII.GetBytes(Config.SecurityKey));
             var signature = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(hs256.ComputeHash(Encoding.UTF8.GetBytes(encodedHeader + '.' + encodedPayload)));
             return $"{encodedHeader}.{encodedPayload}.{signature}";
         }
@@ -101,7 +101,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
 
             var header = StringHelper.Deserialize<Dictionary<string, object>>(Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Decode(parts[0]));
             var payLoad = StringHelper.Deserialize<Dictionary<string, object>>(Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Decode(parts[1]));
-            var hs256 = new HMACSHA256(Encoding.ASCII.GetBytes(Config.SecurityKey));
+            using var hs256 = new HMACSHA256(Encoding.ASCII.GetBytes(Config.SecurityKey));
             isValid = isValid && !string.IsNullOrEmpty(Config.SecurityKey) && string.Equals(parts[2], Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(hs256.ComputeHash(Encoding.UTF8.GetBytes(parts[0] + '.' + parts[1]))));
             if (!isValid)
             {

@@ -87,7 +87,6 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
                 return jwtIdentity;
             }
 
-            var now = DateTime.UtcNow;
             var isValid = true;
 
             string[] parts = encodeJwt.Split('.');

@@ -42,8 +42,6 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
         /// <returns></returns>
         public async Task<string> CreatLoginJwtAsync(JwtIdentity jwtIdentity)
         {
-            var result = string.Empty;
-
             var tokenResult = CreatToken(jwtIdentity);
             jwtIdentity.Token = tokenResult.Code;
 
@@ -53,7 +51,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
                 { "username", jwtIdentity.UserName},
                 { "Token", jwtIdentity.Token},
             };
-            result = jwtService.CreateTokenByHandler(payLoad);
+            var result = jwtService.CreateTokenByHandler(payLoad);
 
             await CacheTokenAsync(jwtIdentity);
             return result;
@@ -126,7 +124,7 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
         }
         public async Task<JwtIdentity> LoginValidateAsync(string encodeJwt)
         {
-            var jwtIdentity = new JwtIdentity();
+            JwtIdentity jwtIdentity;
             if (Config.IsRedisCheck)
             {
                 jwtIdentity = await jwtService.ValidateAsync(encodeJwt, CheckUserTokenAsync);
@@ -169,14 +167,13 @@ namespace NormeLor.Service.Plugin.Jwt.Implementation
         private JwtLoginPostModel CreatJwtLoginPostModel(JwtIdentity jwtIdentity, out int Minutes)
         {
             //过期分钟数
-            int expiresMinute = Config.ExpiresMinute;
-            Minutes = expiresMinute;
+            Minutes = Config.ExpiresMinute;
             var tokenpost = new JwtLoginPostModel
             {
                 ///创建时间
                 CreatTime = DateTime.Now,
                 ///失效时间
-                FailureTime = DateTime.Now.AddMinutes(expiresMinute),
+                FailureTime = DateTime.Now.AddMinutes(Minutes),
                 ///刷新时间
                 RefreshTime = DateTime.Now,
                 Token = jwtIdentity.Token,
